@@ -42,7 +42,7 @@ namespace Utils
 				string entryFilePath = Path.Combine(parentPath, zipEntry.Name);
 				// Checked before any folder or file is created, so a rejected entry leaves nothing
 				// on disk.
-				EnsureInsideFolder(parentPath, entryFilePath);
+				EnsureInsideFolder(parentPath, zipEntry.Name);
 				if (zipEntry.IsDirectory)
 				{
 					Directory.CreateDirectory(entryFilePath);

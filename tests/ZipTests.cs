@@ -41,5 +41,15 @@ namespace Utils
 			Assert.Equal("nested\n", File.ReadAllText(Path.Combine(folder, "docs", "note.txt")));
 		}
 
+		[Fact]
+		public void ExtractZipStreamRefusesEntriesOutsideRelativeFolder()
+		{
+			// A relative target folder under the current folder.
+			string outside = Path.GetRandomFileName();
+			string folder = Path.Combine(outside, "out");
+			foreach (string name in new[] { "../evil.txt", "../out2/x.txt" })
+				Assert.Throws<InvalidDataException>(() => Zip.ExtractZipStream(MakeZip(name), folder));
+			Assert.False(Directory.Exists(outside));
+		}
 	}
 }
