@@ -36,7 +36,7 @@ namespace Utils
 
 		public static void ExtractZipStream(Stream zipStream, string parentPath)
 		{
-			var zf = new ZipFile(zipStream);
+			using var zf = new ZipFile(zipStream);
 			foreach (ZipEntry zipEntry in zf)
 			{
 				string entryFilePath = Path.Combine(parentPath, zipEntry.Name);
@@ -54,7 +54,7 @@ namespace Utils
 					string parent = Path.GetDirectoryName(entryFilePath);
 					if (!Directory.Exists(parent))
 						Directory.CreateDirectory(parent);
-					Stream inputStream = zf.GetInputStream(zipEntry);
+					using Stream inputStream = zf.GetInputStream(zipEntry);
 					// FileMode.Create overwrites an existing file of the same name.
 					using (FileStream fsOut = new FileStream(entryFilePath, FileMode.Create))
 					{
