@@ -18,7 +18,7 @@ namespace Utils
 		{
 			string basePath = Path.GetFullPath(string.IsNullOrEmpty(parentPath) ? "." : parentPath)
 				.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
-			string fullPath = Path.GetFullPath(Path.Combine(string.IsNullOrEmpty(parentPath) ? "." : parentPath, entryFilePath.Substring(parentPath == null ? 0 : 0)))
+			string fullPath = Path.GetFullPath(Path.Combine(string.IsNullOrEmpty(parentPath) ? "." : parentPath, entryFilePath))
 				.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
 			// The separator is appended before the prefix test so a sibling such as "out2" does
 			// not pass as inside "out".
