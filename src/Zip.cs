@@ -46,9 +46,7 @@ namespace Utils
 				if (zipEntry.IsDirectory)
 				{
 					Directory.CreateDirectory(entryFilePath);
-
 				}
-
 				else
 				{
 					string parent = Path.GetDirectoryName(entryFilePath);
@@ -68,7 +66,6 @@ namespace Utils
 							size = inputStream.Read(buf, 0, BUF_SIZE);
 							if (size > 0)
 							{
-
 								fsOut.Write(buf, 0, size);
 							}
 						} while (size > 0);
